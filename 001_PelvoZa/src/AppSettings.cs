@@ -1,0 +1,151 @@
+using System;
+using System.Threading.Tasks;
+
+using Newtonsoft.Json;
+using Pelvoza;
+
+namespace PelvoZa
+{
+    public class AppSettings
+    {
+        public const string BaseUrl = "https://api.fleetdevice.example";
+        public const string UrlLogin = BaseUrl + "/Account/Login?taxiDeviceId={0}&version={1}&deviceOS={2}&runningCounter={3}";
+        public const string UrlMainPage = BaseUrl + "/Account/MainPage";
+        public const string UrlTokenRegister = BaseUrl + "/Account/RegisterFCMToken";
+        public const string UrlGetCommand = BaseUrl + "/Device/GetDeviceCommand";
+        public const string UrlTrackDeviceLocation = BaseUrl + "/Device/TrackDeviceLocation";
+        public const string UrlDeviceNotSupportGeoLocation = BaseUrl + "/Device/DeviceNotSupportGeoLocation";
+        public const string UrlDeviceCommandComplete = BaseUrl + "/Device/DeviceCommandComplete";
+        public const string UrlDeviceRegister = BaseUrl + "/Account/RegisterDevice";
+        public const string UrlDeviceLog = BaseUrl + "/Device/DeviceLog";
+        public const string UrlDeviceGetLogParameters = BaseUrl + "/Device/GetDeviceLogParameters";
+
+        public const string AppVersion = "20"; // req
+        public const string FcmTokenKey = "FcmToken";              //  req
+        public const string AppRunningCounterKey = "RunningCounter";         //  req
+        public const string DontAskGPSUnavailableKey = "DontAskGPS";         //  req
+        public const string FailedPage = "";             //  req
+
+        public const int WebRequestTimeout = 120000;                     // req  ms 120 SEC
+        public const int WebRequestTriesCount = 4;                       // req - кол-во попыток отправить запрос на сервер
+        public const int CommandsRequestPeriod = 20 * 1000;               // req  ms
+        public const int CommandsRequestMaximumPeriod = 2 * 60 * 1000;    // req  ms 2 MIN
+
+        public static int AppRunningCounter
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    object obj;
+                    if (Xamarin.Forms.Application.Current.Properties.TryGetValue(AppRunningCounterKey, out obj))
+                    {
+                        return (int)obj;
+                    }
+                }
+                return 0;
+            }
+            set
+            {
+                lock (_lock)
+                {
+                    if (!Xamarin.Forms.Application.Current.Properties.ContainsKey(AppRunningCounterKey))
+                        Xamarin.Forms.Application.Current.Properties.Add(AppRunningCounterKey, value);
+                    else
+                        Xamarin.Forms.Application.Current.Properties[AppRunningCounterKey] = value;
+                }
+            }
+        }
+
+        public static bool DontAskGPSUnavailable
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    object obj;
+                    if (Xamarin.Forms.Application.Current.Properties.TryGetValue(DontAskGPSUnavailableKey, out obj))
+                    {
+                        return (bool)obj;
+                    }
+                }
+                return false;
+            }
+            set
+            {
+                lock (_lock)
+                {
+                    if (!Xamarin.Forms.Application.Current.Properties.ContainsKey(DontAskGPSUnavailableKey))
+                        Xamarin.Forms.Application.Current.Properties.Add(DontAskGPSUnavailableKey, value);
+                    else
+                        Xamarin.Forms.Application.Current.Properties[DontAskGPSUnavailableKey] = value;
+                }
+            }
+        }
+
+        public static DeviceLogParameters DeviceLogParameters { get; set; } = new DeviceLogParameters();
+
+        public static async Task RegisterFCMToken(string token)
+        {
+            lock (_lock)
+            {
+                object obj;
+                if (token == null)
+                    if (Xamarin.Forms.Application.Current.Properties.TryGetValue(FcmTokenKey, out obj))
+                        token = (string)obj;
+
+                if (token != null && token != "")
+                {
+                    if (!Xamarin.Forms.Application.Current.Properties.ContainsKey(FcmTokenKey))
+                        Xamarin.Forms.Application.Current.Properties.Add(FcmTokenKey, token);
+                    else
+                        Xamarin.Forms.Application.Current.Properties[FcmTokenKey] = token;
+                }
+            }
+
+            await WebServices.RegisterFCMToken(token);
+            await Xamarin.Forms.Application.Current.SavePropertiesAsync();
+        }
+
+
+        public static bool AppNotSupportBackgrounLocation = false;
+
+        static object _lock = new object();
+
+        public const string AppDeviceIdKey = "ApplicationDeviceId";                    // required - key for unigue device id stored in memory
+        public const string WebViewDeviceIdCookieName = "WebViewDeviceId";             // required - cookie name with unigue device id
+        public const string WebViewDeviceInfoCookieName = "WebViewDeviceInfo";         // required - cookie name stored with info as json object (SerialNumber)
+
+        static string _CurrentDeviceId = null;
+        public static string DeviceId
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    if (_CurrentDeviceId == null)
+                    {
+                        object isFirstRun;
+                        Xamarin.Forms.Application.Current.Properties.TryGetValue(AppDeviceIdKey, out isFirstRun);
+
+                        if (isFirstRun == null)                        
+                        {
+                            isFirstRun = Guid.NewGuid().ToString() +"-"+ DateTime.Now.Ticks.ToString() +"-"+ Guid.NewGuid().ToString() + Guid.NewGuid().ToString() + Guid.NewGuid().ToString();
+
+                            if (!Xamarin.Forms.Application.Current.Properties.ContainsKey(AppRunningCounterKey))
+                                Xamarin.Forms.Application.Current.Properties.Add(AppDeviceIdKey, isFirstRun);
+                            else
+                                Xamarin.Forms.Application.Current.Properties[AppDeviceIdKey] = isFirstRun;
+
+                            Xamarin.Forms.Application.Current.SavePropertiesAsync().Wait(TimeSpan.FromMilliseconds(2000));
+                        }
+
+                        _CurrentDeviceId = (string)isFirstRun;
+                    }
+                }
+
+                return _CurrentDeviceId;
+            }
+        }
+    }
+}

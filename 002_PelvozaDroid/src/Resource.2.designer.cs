@@ -1,0 +1,24 @@
+#pragma warning disable 1591
+
+namespace Pelvoza.Droid {
+    
+    
+    /// <summary>
+    ///  Wrapper klasa za sve resurse u aplikaciji
+    /// </summary>
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.0.99")]
+    public partial class Resource {
+        
+        public partial class Style {
+            
+            static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Style() {
+            }
+        }
+        
+    }
+}
+#pragma warning restore 1591
