@@ -11,6 +11,8 @@ using System.Threading.Tasks;
 using Android.Gms.Tasks;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pelvoza.Droid.AndroidDeviceSerialNumber))]
+
 namespace Pelvoza.Droid
 {
     [Service(Exported = false)]

@@ -6,7 +6,6 @@ namespace Pelvoza.Droid {
     /// <summary>
     ///  Wrapper klasa za sve resurse u aplikaciji
     /// </summary>
-    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.0.99")]
     public partial class Resource {
         
         public partial class Style {

@@ -11,6 +11,27 @@ namespace Pelvoza.Droid {
 			}
 		}
 		
+		public partial class Mipmap {
+			
+			// aapt resource value: 0x7F0D0000
+			public const int icon = 2131558400;
+			
+			private Mipmap() {
+			}
+		}
+		
+		public partial class Raw {
+			
+			// aapt resource value: 0x7F0E0000
+			public const int AlarmSiren = 2131623936;
+			
+			// aapt resource value: 0x7F0E0001
+			public const int UrgentlyAlarmSiren = 2131623937;
+			
+			private Raw() {
+			}
+		}
+		
 		public class Xml {
 			
 			// aapt resource value: 0x7F0F0000

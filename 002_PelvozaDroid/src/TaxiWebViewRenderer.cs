@@ -3,6 +3,8 @@ using Java.Interop;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Pelvoza.TaxiWebView), typeof(Pelvoza.Droid.TaxiWebViewRenderer))]
+
 namespace Pelvoza.Droid
 {
     public class TaxiWebViewRenderer : WebViewRenderer
