@@ -8,17 +8,17 @@ namespace PelvoZa
 {
     public class AppSettings
     {
-        public const string BaseUrl = "https://api.fleetdevice.example";
-        public const string UrlLogin = BaseUrl + "/Account/Login?taxiDeviceId={0}&version={1}&deviceOS={2}&runningCounter={3}";
-        public const string UrlMainPage = BaseUrl + "/Account/MainPage";
-        public const string UrlTokenRegister = BaseUrl + "/Account/RegisterFCMToken";
-        public const string UrlGetCommand = BaseUrl + "/Device/GetDeviceCommand";
-        public const string UrlTrackDeviceLocation = BaseUrl + "/Device/TrackDeviceLocation";
-        public const string UrlDeviceNotSupportGeoLocation = BaseUrl + "/Device/DeviceNotSupportGeoLocation";
-        public const string UrlDeviceCommandComplete = BaseUrl + "/Device/DeviceCommandComplete";
-        public const string UrlDeviceRegister = BaseUrl + "/Account/RegisterDevice";
-        public const string UrlDeviceLog = BaseUrl + "/Device/DeviceLog";
-        public const string UrlDeviceGetLogParameters = BaseUrl + "/Device/GetDeviceLogParameters";
+        public static readonly string BaseUrl = Environment.GetEnvironmentVariable("PELVOZA_BASE_URL") ?? "https://api.fleetdevice.example";
+        public static readonly string UrlLogin = BaseUrl + "/Account/Login?taxiDeviceId={0}&version={1}&deviceOS={2}&runningCounter={3}";
+        public static readonly string UrlMainPage = BaseUrl + "/Account/MainPage";
+        public static readonly string UrlTokenRegister = BaseUrl + "/Account/RegisterFCMToken";
+        public static readonly string UrlGetCommand = BaseUrl + "/Device/GetDeviceCommand";
+        public static readonly string UrlTrackDeviceLocation = BaseUrl + "/Device/TrackDeviceLocation";
+        public static readonly string UrlDeviceNotSupportGeoLocation = BaseUrl + "/Device/DeviceNotSupportGeoLocation";
+        public static readonly string UrlDeviceCommandComplete = BaseUrl + "/Device/DeviceCommandComplete";
+        public static readonly string UrlDeviceRegister = BaseUrl + "/Account/RegisterDevice";
+        public static readonly string UrlDeviceLog = BaseUrl + "/Device/DeviceLog";
+        public static readonly string UrlDeviceGetLogParameters = BaseUrl + "/Device/GetDeviceLogParameters";
 
         public const string AppVersion = "20"; // req
         public const string FcmTokenKey = "FcmToken";              //  req

@@ -19,9 +19,9 @@ namespace Pelvoza
 			Console.WriteLine("MainPage started...");
 
 			AppSettings.AppRunningCounter++;
-			LoginURL = string.Format("https://taxi-server.example/Account/Login?taxiDeviceId={0}&version={1}&deviceOS={2}&runningCounter={3}", 
+			LoginURL = string.Format(AppSettings.UrlLogin, 
                 AppSettings.DeviceId, 
-                "20", 
+                AppSettings.AppVersion, 
 				Device.RuntimePlatform, 
                 AppSettings.AppRunningCounter);
 			
@@ -69,7 +69,7 @@ namespace Pelvoza
 					MainThread.BeginInvokeOnMainThread(() =>
 					{
 						var html = string.Format(TaxiWebView.GetLocalHTML("MainPageHTML.txt"),
-							"https://taxi-server.example",
+							AppSettings.BaseUrl,
 							DateTime.Now.Ticks);
 
 						hybridWebView.LoadHTML(html);

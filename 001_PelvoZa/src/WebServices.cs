@@ -106,7 +106,7 @@ namespace Pelvoza
 	        obj.DeviceOS = Device.RuntimePlatform;
 	        obj.DeviceDateTime = DateTime.UtcNow;
 
-	        await WebServices.PostAsync("https://taxi-server.example/Account/RegisterFCMToken", WebServices.ConvertToPostData(obj));
+	        await WebServices.PostAsync(AppSettings.UrlTokenRegister, WebServices.ConvertToPostData(obj));
 
         }
 
@@ -114,7 +114,7 @@ namespace Pelvoza
         {
             var obj = new DeviceWebViewInfo();
 
-            await WebServices.PostAsync("https://taxi-server.example/Account/RegisterDevice",
+            await WebServices.PostAsync(AppSettings.UrlDeviceRegister,
                     WebServices.ConvertToPostData(obj));
 
         }
@@ -124,10 +124,10 @@ namespace Pelvoza
 	        var param = new DeviceIdParameter
 	        {
 		        DeviceId = AppSettings.DeviceId,
-		        AppVersion = "20"
+		        AppVersion = AppSettings.AppVersion
 	        };
 
-            var response = await PostAsync("https://taxi-server.example/Device/GetDeviceLogParameters", WebServices.ConvertToPostData(param));
+            var response = await PostAsync(AppSettings.UrlDeviceGetLogParameters, WebServices.ConvertToPostData(param));
 
             if (response != null)
             {
@@ -148,7 +148,7 @@ namespace Pelvoza
 
         public static async Task<DeviceCommand> GetDeviceCommand()
         {
-            var response = await PostAsync("https://taxi-server.example/Device/GetDeviceCommand", WebServices.ConvertToPostData(GetDeviceCommandParams.Instance));
+            var response = await PostAsync(AppSettings.UrlGetCommand, WebServices.ConvertToPostData(GetDeviceCommandParams.Instance));
             
             if (response != null)
             {
@@ -168,7 +168,7 @@ namespace Pelvoza
         public static async Task<bool> TrackDeviceLocation(List<DeviceLocation> deviceLocationList)
         {
             deviceLocationList.ForEach(t=>t.SentDateTime = DateTime.Now);
-            var response = await PostAsync("https://taxi-server.example/Device/TrackDeviceLocation", WebServices.ConvertToPostData(deviceLocationList));
+            var response = await PostAsync(AppSettings.UrlTrackDeviceLocation, WebServices.ConvertToPostData(deviceLocationList));
             
             if (response != null)
             {
@@ -181,7 +181,7 @@ namespace Pelvoza
 
         public static async Task<bool> DeviceCommandComplete(DeviceCommandComplete deviceCommandComplete)
         {
-            var response = await PostAsync("https://taxi-server.example/Device/DeviceCommandComplete", WebServices.ConvertToPostData(deviceCommandComplete));
+            var response = await PostAsync(AppSettings.UrlDeviceCommandComplete, WebServices.ConvertToPostData(deviceCommandComplete));
 
             if (response != null)
             {
@@ -201,7 +201,7 @@ namespace Pelvoza
 				ExceptionType = exceptionType
 			};
 
-            var response = await PostAsync("https://taxi-server.example/Device/DeviceNotSupportGeoLocation", WebServices.ConvertToPostData(params1));
+            var response = await PostAsync(AppSettings.UrlDeviceNotSupportGeoLocation, WebServices.ConvertToPostData(params1));
 
             if (response != null)
             {
@@ -221,7 +221,7 @@ namespace Pelvoza
 				Tag = tag
 			};
 
-            var response = await PostAsync("https://taxi-server.example/Device/DeviceLog", WebServices.ConvertToPostData(params1));
+            var response = await PostAsync(AppSettings.UrlDeviceLog, WebServices.ConvertToPostData(params1));
             
 			if (response != null)
             {

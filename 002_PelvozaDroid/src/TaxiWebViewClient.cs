@@ -138,7 +138,7 @@ namespace Pelvoza.Droid
         {
             Android.Webkit.CookieManager cm = Android.Webkit.CookieManager.Instance;
             if (cm == null) return null;
-            return cm.GetCookie("https://dev.taxi-service.example");
+            return cm.GetCookie(PelvoZa.AppSettings.BaseUrl);
         }
 
         public override void OnPageFinished(Android.Webkit.WebView view, string url)
