@@ -18,7 +18,7 @@ namespace PelvoZa
     {
         List<RequestQueueItem<T>> _localQueue;
         long _lastId;
-        long _currentId;
+        long _currentId = -1;
         string _name;
         int _interval;
         int _packetSize;
@@ -266,6 +266,8 @@ namespace PelvoZa
 
                             case DeviceCommandType.ShowNotify:
                                 {
+                                    var param = JsonConvert.DeserializeObject<DeviceCommandNotifyData>(deviceCommand.CommandData);
+                                    MainThread.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage.DisplayAlert(param.Title, param.Notify, "OK"));
                                 }
                                 break;
                         }
