@@ -290,7 +290,7 @@ namespace Android.OS
 
     public class Bundle : Java.Lang.Object { }
 
-    public enum BuildVersionCodes { O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { O = 26, Tiramisu = 33, UpsideDownCake = 34 }
 
     public static class Build
     {

@@ -10,9 +10,8 @@ namespace Xamarin.Essentials
 {
     public static class Platform
     {
-        public static Android.App.Activity CurrentActivity { get; private set; }
-
-        public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle) => CurrentActivity = activity;
+        // The stand-in's device APIs need no activity.
+        public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle) { }
 
         // No permission request of Essentials is ever pending here.
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
