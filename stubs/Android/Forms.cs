@@ -192,11 +192,7 @@ namespace Xamarin.Forms.Platform.Android
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<WebView> e) { }
 
-        void Load()
-        {
-            Element.Source?.Load(this);
-            ((IWebViewController)Element).CanGoBack = Control.CanGoBack();
-        }
+        void Load() => Element.Source?.Load(this);
 
         public void LoadHtml(string html, string baseUrl) => Control.LoadDataWithBaseURL(baseUrl ?? AssetBaseUrl, html, "text/html", "UTF-8", null);
 
