@@ -57,4 +57,20 @@ public class PushTests(AppFixture app)
         AppFixture.Until(() => app.Server.Tokens.GetValueOrDefault(app.DeviceId) == "firebase-token");
         Assert.Equal("firebase-token", FormsApplication.Current.Properties["FcmToken"]);
     }
+
+    [Fact]
+    public void FailedTokenFetchIsLoggedByItsListener()
+    {
+        FormsApplication.Current.Properties.Remove("FcmToken");
+        FirebaseMessaging.Instance.TokenFailure = new IOException("SERVICE_NOT_AVAILABLE");
+        try
+        {
+            app.Relaunch();
+        }
+        finally
+        {
+            FirebaseMessaging.Instance.TokenFailure = null;
+        }
+        AppFixture.Until(() => app.Server.DeviceLogs.Any(l => (string)l["Tag"] == "OnCompleteGetToken" && ((string)l["Message"]).Contains("SERVICE_NOT_AVAILABLE")));
+    }
 }

@@ -94,6 +94,17 @@ public class WebViewTests(AppFixture app)
     }
 
     [Fact]
+    public void FailedPartsOfAPageLeaveThePageShown()
+    {
+        app.WebView.TapLink(app.BaseUrl + "/Account/MainPage");
+        var page = app.WebView.Html;
+        app.WebView.LoadResource(app.BaseUrl + "/scripts/missing.js");
+        Assert.Equal(page, app.WebView.Html);
+        app.WebView.LoadResource("http://127.0.0.1:1/logo.png");
+        Assert.Equal(page, app.WebView.Html);
+    }
+
+    [Fact]
     public void BadRequestAndFaviconErrorsAreLeftAlone()
     {
         app.WebView.TapLink(app.BaseUrl + "/Account/Login");
@@ -154,10 +165,15 @@ public class WebViewTests(AppFixture app)
     }
 
     [Fact]
-    public void CameraAndMicrophoneRequestsOfThePageAreGranted()
+    public void CameraAndMicrophoneAreGrantedToTheTaxiSiteAlone()
     {
-        var request = new PermissionRequest(PermissionRequest.ResourceVideoCapture, PermissionRequest.ResourceAudioCapture);
+        var request = new PermissionRequest(Uri.Parse(app.BaseUrl + "/"), PermissionRequest.ResourceVideoCapture, PermissionRequest.ResourceAudioCapture);
         app.WebView.RequestPermission(request);
         Assert.Equal(request.GetResources(), request.Granted);
+
+        var other = new PermissionRequest(Uri.Parse("https://other.example/"), PermissionRequest.ResourceVideoCapture);
+        app.WebView.RequestPermission(other);
+        Assert.True(other.Denied);
+        Assert.Null(other.Granted);
     }
 }

@@ -77,7 +77,7 @@ namespace Pelvoza.Droid
                         break;
                 }
             }
-            var pendingIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.Immutable);
+            var pendingIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
             var notificationBuilder = new NotificationCompat.Builder(this, (SND == 2 ? MainActivity.CHANNEL_ID_URGENTLY_ALARM : (SND == 1 ? MainActivity.CHANNEL_ID_ALARM : MainActivity.CHANNEL_ID)))
                                       .SetSmallIcon(Resource.Mipmap.icon)
                                       .SetContentTitle(mtitle)
@@ -103,9 +103,9 @@ namespace Pelvoza.Droid
     {
         public void OnComplete(Android.Gms.Tasks.Task task)
         {
-            Log.Debug(NotifyService.TAG, "OnCompleteGetToken called " + task.Result.ToString());
             try
             {
+                Log.Debug(NotifyService.TAG, "OnCompleteGetToken called " + task.Result?.ToString());
                 var newToken = task.Result;
                 if (newToken != null) 
                 {

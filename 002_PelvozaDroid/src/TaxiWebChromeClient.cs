@@ -27,7 +27,11 @@ namespace Pelvoza.Droid
         {
             _activity.RunOnUiThread(() =>
             {
-                request.Grant(request.GetResources());
+                // Only the taxi server's own pages get the camera or the microphone.
+                if (new System.Uri(request.Origin.ToString()).GetLeftPart(UriPartial.Authority) == new System.Uri(PelvoZa.AppSettings.BaseUrl).GetLeftPart(UriPartial.Authority))
+                    request.Grant(request.GetResources());
+                else
+                    request.Deny();
             });
         }
 

@@ -79,6 +79,7 @@ namespace Pelvoza.Droid
             }
             else
             {
+                if (!request.IsForMainFrame) return false;
                 view.LoadUrl(request.Url.ToString());
             }
             return true;
@@ -100,6 +101,8 @@ namespace Pelvoza.Droid
 
             // Игнорируем favicon.ico - его ошибки не влияют на работу.
             if (request.Url != null && request.Url.ToString().IndexOf("favicon.ico") > -1) return;
+            // Ошибки частей страницы (скрипты, картинки) страницу не заменяют.
+            if (!request.IsForMainFrame) return;
 
             // Не показываем ошибки подключения. 
             // Приложение должно быть доступно в офлайне.
@@ -123,8 +126,8 @@ namespace Pelvoza.Droid
                     });
             }
 
-            // Ошибки 400, 401 - считаем нормальными. Для навигации. 
-            if (errorResponse.StatusCode == 400 || errorResponse.StatusCode == 401)
+            // Ошибки 400, 401 - считаем нормальными. Для навигации. Ошибки частей страницы тоже.
+            if (errorResponse.StatusCode == 400 || errorResponse.StatusCode == 401 || !request.IsForMainFrame)
             {
                 base.OnReceivedHttpError(view, request, errorResponse);
                 return;

@@ -43,12 +43,16 @@ namespace Android.Gms.Tasks
         void OnComplete(Task task);
     }
 
-    /// <summary>A finished task: its listeners are called as they are added.</summary>
+    /// <summary>A finished task: its listeners are called as they are added. The result of a failed
+    /// task throws.</summary>
     public class Task : Java.Lang.Object
     {
-        public Task(Java.Lang.Object result) => Result = result;
+        readonly Java.Lang.Object _result;
+        readonly System.Exception _failure;
 
-        public Java.Lang.Object Result { get; }
+        public Task(Java.Lang.Object result, System.Exception failure) { _result = result; _failure = failure; }
+
+        public Java.Lang.Object Result => _failure == null ? _result : throw new System.InvalidOperationException("The task failed", _failure);
 
         public Task AddOnCompleteListener(IOnCompleteListener listener)
         {
@@ -67,7 +71,10 @@ namespace Firebase.Messaging
         /// <summary>Host: the registration token Firebase has for this install.</summary>
         public string Token { get; set; } = System.Guid.NewGuid().ToString("N");
 
-        public Android.Gms.Tasks.Task GetToken() => new Android.Gms.Tasks.Task(Token);
+        /// <summary>Host: why Firebase can't give the token, when it can't.</summary>
+        public System.Exception TokenFailure { get; set; }
+
+        public Android.Gms.Tasks.Task GetToken() => new Android.Gms.Tasks.Task(Token, TokenFailure);
     }
 
     public class RemoteMessage : Java.Lang.Object

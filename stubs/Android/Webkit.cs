@@ -1,6 +1,7 @@
 // Stand-in for Android's WebView: pages fetched over HTTP with the cookie manager's cookies,
 // html kept as loaded, a history, and the client callbacks a real WebView makes. The host plays
-// the page (link taps, file inputs, permission requests) through the members it marks.
+// the page (link taps, loads of its parts, file inputs, permission requests) through the
+// members it marks.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -27,6 +28,7 @@ namespace Android.Webkit
     public interface IWebResourceRequest
     {
         Android.Net.Uri Url { get; }
+        bool IsForMainFrame { get; }
     }
 
     public interface IValueCallback
@@ -56,10 +58,13 @@ namespace Android.Webkit
         public const string ResourceVideoCapture = "android.webkit.resource.VIDEO_CAPTURE";
 
         readonly string[] _resources;
-        public PermissionRequest(params string[] resources) => _resources = resources;
+        public PermissionRequest(Android.Net.Uri origin, params string[] resources) { Origin = origin; _resources = resources; }
+        public Android.Net.Uri Origin { get; }
         public string[] Granted { get; private set; }
+        public bool Denied { get; private set; }
         public string[] GetResources() => _resources;
         public void Grant(string[] resources) => Granted = resources;
+        public void Deny() => Denied = true;
     }
 
     public class WebSettings : Java.Lang.Object
@@ -173,15 +178,31 @@ namespace Android.Webkit
         {
             Url = url;
             Html = null;
-            var request = new Request(url);
+            Get(new Request(url, true));
+            _client.OnPageFinished(this, Url);
+        }
+
+        /// <summary>Host: the page loads one of its parts (a script, an image) from url.</summary>
+        public void LoadResource(string url)
+        {
+            lock (_lock)
+                Get(new Request(url, false));
+        }
+
+        void Get(Request request)
+        {
+            var url = request.Url.ToString();
             if (url.StartsWith("http:", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https:", StringComparison.OrdinalIgnoreCase))
             {
                 try
                 {
                     using (var response = _http.GetAsync(url).GetAwaiter().GetResult())
                     {
-                        Url = response.RequestMessage.RequestUri.ToString();
-                        Html = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                        if (request.IsForMainFrame)
+                        {
+                            Url = response.RequestMessage.RequestUri.ToString();
+                            Html = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                        }
                         if ((int)response.StatusCode >= 400)
                             _client.OnReceivedHttpError(this, request, new WebResourceResponse((int)response.StatusCode, response.ReasonPhrase));
                     }
@@ -195,7 +216,6 @@ namespace Android.Webkit
                     _client.OnReceivedError(this, request, new WebResourceError(ErrorOf(e), e.Message));
                 }
             }
-            _client.OnPageFinished(this, Url);
         }
 
         static ClientError ErrorOf(Exception e)
@@ -213,7 +233,7 @@ namespace Android.Webkit
         /// <summary>Host: the user taps a link to url on the page.</summary>
         public void TapLink(string url)
         {
-            if (!_client.ShouldOverrideUrlLoading(this, new Request(url)))
+            if (!_client.ShouldOverrideUrlLoading(this, new Request(url, true)))
                 LoadUrl(url);
         }
 
@@ -226,8 +246,9 @@ namespace Android.Webkit
 
         class Request : IWebResourceRequest
         {
-            public Request(string url) => Url = Android.Net.Uri.Parse(url);
+            public Request(string url, bool forMainFrame) { Url = Android.Net.Uri.Parse(url); IsForMainFrame = forMainFrame; }
             public Android.Net.Uri Url { get; }
+            public bool IsForMainFrame { get; }
         }
     }
 }
