@@ -62,7 +62,7 @@ public class CommandTests(AppFixture app)
     }
 
     [Fact]
-    public void FixesTheServerRefusedAreBackedUpAndSentAfterARestart()
+    public void FixesTheServerRefusedAreBackedUpAndSentOnceAfterARestart()
     {
         var refused = new RequestQueue<DeviceLocation>("Refused", 10, 50, 2, "Refused.Backup", 100) { OnRequestList = _ => false };
         refused.Send(new DeviceLocation { Latitude = 71 });
@@ -76,5 +76,12 @@ public class CommandTests(AppFixture app)
         restarted.Start();
         AppFixture.Until(() => SentLatitudes().Contains(71) && SentLatitudes().Contains(72));
         restarted.Stop();
+
+        var again = new RequestQueue<DeviceLocation>("Refused", 10, 50, 2, "Refused.Backup", 100) { OnRequestList = l => WebServices.TrackDeviceLocation(l).Result };
+        again.Restore();
+        again.Start();
+        Thread.Sleep(300);
+        again.Stop();
+        Assert.Single(SentLatitudes(), 71.0);
     }
 }

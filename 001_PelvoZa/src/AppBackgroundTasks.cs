@@ -56,6 +56,7 @@ namespace PelvoZa
             if (_localQueue.Count == 0)
             {
                 System.Console.WriteLine("RequestQueue " + _name + " zero backup...");
+                System.IO.File.Delete(_backupPath); // отправленное не восстанавливается заново
                 return;
             }
 

@@ -62,11 +62,14 @@ namespace Pelvoza
     	public static async Task<HttpResponseMessage> PostAsync(string Url, HttpContent httpContent)
         {
 	        var retryCount = 0;
+	        var body = await httpContent.ReadAsByteArrayAsync(); // каждая попытка шлёт свою копию: отправленный content освобождается
 	        while (retryCount < 4 )
 	        {
 		        try
 		        {
-			        var response = await HttpClient.PostAsync(new Uri(Url), httpContent);
+			        var content = new ByteArrayContent(body);
+			        content.Headers.ContentType = httpContent.Headers.ContentType;
+			        var response = await HttpClient.PostAsync(new Uri(Url), content);
 
 			        System.Console.WriteLine($"PostAsync {Url} result {response.StatusCode}");
 			        if (response.IsSuccessStatusCode)
@@ -76,6 +79,7 @@ namespace Pelvoza
 			        else
 			        {
 				        System.Console.WriteLine($"PostAsync {Url} Response Error {response.StatusCode} {response.ReasonPhrase}");
+				        response.Dispose();
 				        return null;
 			        }
 		        }
