@@ -18,9 +18,4 @@ namespace PelvoZa
 		Relogin = 5,
 		Redirect = 6,
 	};
-
-	public interface IDeviceSerialNumber
-	{
-		string Get();
-	}
 }

@@ -1,0 +1,7 @@
+namespace PelvoZa
+{
+	public interface IDeviceSerialNumber
+	{
+		string Get();
+	}
+}
