@@ -363,7 +363,7 @@ namespace PelvoZa
                     return;
                 }
 
-                if (_requestLocationInterval - (int)((DateTime.Now.Ticks - t1) / 10000) > 100)
+                if (_requestLocationInterval - (int)((DateTime.Now.Ticks - t1) / TimeSpan.TicksPerMillisecond) > 100)
                     System.Threading.Tasks.Task.Delay(_requestLocationInterval).Wait();
             }
       }

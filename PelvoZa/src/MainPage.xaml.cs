@@ -28,7 +28,7 @@ namespace Pelvoza
 			Console.WriteLine("Url to login "+LoginURL);
 			hybridWebView.Source= LoginURL;
 			
-			if (Application.Current.Properties.TryGetValue("FcmToken", out object fcmToken))
+			if (Application.Current.Properties.TryGetValue(AppSettings.FcmTokenKey, out object fcmToken))
 			{
 				if (fcmToken != null && fcmToken.ToString() != string.Empty)
 				{

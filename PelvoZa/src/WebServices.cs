@@ -36,7 +36,7 @@ namespace Pelvoza
             {
                 if (_httpClient == null)
                 {
-                    _httpClient = new HttpClient { Timeout = TimeSpan.FromMilliseconds(120000) };
+                    _httpClient = new HttpClient { Timeout = TimeSpan.FromMilliseconds(AppSettings.WebRequestTimeout) };
                 }
                 return _httpClient;
             }
@@ -63,7 +63,7 @@ namespace Pelvoza
         {
 	        var retryCount = 0;
 	        var body = await httpContent.ReadAsByteArrayAsync(); // каждая попытка шлёт свою копию: отправленный content освобождается
-	        while (retryCount < 4 )
+	        while (retryCount < AppSettings.WebRequestTriesCount)
 	        {
 		        try
 		        {

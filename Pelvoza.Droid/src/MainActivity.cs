@@ -93,7 +93,7 @@ namespace Pelvoza.Droid
         {
             try
             {
-                Xamarin.Forms.Application.Current.Properties.TryGetValue("FcmToken", out object sIS);
+                Xamarin.Forms.Application.Current.Properties.TryGetValue(PelvoZa.AppSettings.FcmTokenKey, out object sIS);
                 // A token is fetched only when none is stored and the app has run more than once.
                 // OnCompleteGetToken receives the result.
                 if (sIS == null)
@@ -193,7 +193,7 @@ namespace Pelvoza.Droid
             {
                 // Notification channels exist only from API 26. Older versions just log the
                 // version and skip this step.
-                if ((int)global::Android.OS.Build.VERSION.SdkInt < 26)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.O)
                 {
                     Task.Run(() => WebServices.DeviceLog("", string.Format("Build version is small {0}", Build.VERSION.SdkInt), "CreateNotificationChannels"));
                     return;
