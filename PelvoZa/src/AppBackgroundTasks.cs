@@ -334,7 +334,7 @@ namespace PelvoZa
 
             while (true)
             {
-                var t1 = DateTime.Now.Ticks;
+                var startTicks = DateTime.Now.Ticks;
 
                 try
                 {
@@ -363,7 +363,7 @@ namespace PelvoZa
                     return;
                 }
 
-                if (_requestLocationInterval - (int)((DateTime.Now.Ticks - t1) / TimeSpan.TicksPerMillisecond) > 100)
+                if (_requestLocationInterval - (int)((DateTime.Now.Ticks - startTicks) / TimeSpan.TicksPerMillisecond) > 100)
                     System.Threading.Tasks.Task.Delay(_requestLocationInterval).Wait();
             }
       }

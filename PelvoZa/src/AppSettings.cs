@@ -108,7 +108,7 @@ namespace PelvoZa
         }
 
 
-        public static bool AppNotSupportBackgrounLocation = false;
+        public static bool AppNotSupportBackgroundLocation = false;
 
         static object _lock = new object();
 
@@ -125,22 +125,22 @@ namespace PelvoZa
                 {
                     if (_CurrentDeviceId == null)
                     {
-                        object isFirstRun;
-                        Xamarin.Forms.Application.Current.Properties.TryGetValue(AppDeviceIdKey, out isFirstRun);
+                        object deviceId;
+                        Xamarin.Forms.Application.Current.Properties.TryGetValue(AppDeviceIdKey, out deviceId);
 
-                        if (isFirstRun == null)                        
+                        if (deviceId == null)                        
                         {
-                            isFirstRun = Guid.NewGuid().ToString() +"-"+ DateTime.Now.Ticks.ToString() +"-"+ Guid.NewGuid().ToString() + Guid.NewGuid().ToString() + Guid.NewGuid().ToString();
+                            deviceId = Guid.NewGuid().ToString() +"-"+ DateTime.Now.Ticks.ToString() +"-"+ Guid.NewGuid().ToString() + Guid.NewGuid().ToString() + Guid.NewGuid().ToString();
 
                             if (!Xamarin.Forms.Application.Current.Properties.ContainsKey(AppRunningCounterKey))
-                                Xamarin.Forms.Application.Current.Properties.Add(AppDeviceIdKey, isFirstRun);
+                                Xamarin.Forms.Application.Current.Properties.Add(AppDeviceIdKey, deviceId);
                             else
-                                Xamarin.Forms.Application.Current.Properties[AppDeviceIdKey] = isFirstRun;
+                                Xamarin.Forms.Application.Current.Properties[AppDeviceIdKey] = deviceId;
 
                             Xamarin.Forms.Application.Current.SavePropertiesAsync().Wait(TimeSpan.FromMilliseconds(2000));
                         }
 
-                        _CurrentDeviceId = (string)isFirstRun;
+                        _CurrentDeviceId = (string)deviceId;
                     }
                 }
 

@@ -11,14 +11,14 @@ namespace PelvoZa
 
         }
 
-        static GetDeviceCommandParams _GetDeviceCommand;
+        static GetDeviceCommandParams _Instance;
         public static GetDeviceCommandParams Instance
         {
             get {
-                if (_GetDeviceCommand == null)
-                    _GetDeviceCommand = new GetDeviceCommandParams();
+                if (_Instance == null)
+                    _Instance = new GetDeviceCommandParams();
 
-                return _GetDeviceCommand;
+                return _Instance;
             }
         }
 

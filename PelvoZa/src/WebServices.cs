@@ -59,7 +59,7 @@ namespace Pelvoza
             HttpClient.DefaultRequestHeaders.Add("Cookie", _webViewCookies); //Подставляем заголовки
 		}
 
-    	public static async Task<HttpResponseMessage> PostAsync(string Url, HttpContent httpContent)
+    	public static async Task<HttpResponseMessage> PostAsync(string url, HttpContent httpContent)
         {
 	        var retryCount = 0;
 	        var body = await httpContent.ReadAsByteArrayAsync(); // каждая попытка шлёт свою копию: отправленный content освобождается
@@ -69,23 +69,23 @@ namespace Pelvoza
 		        {
 			        var content = new ByteArrayContent(body);
 			        content.Headers.ContentType = httpContent.Headers.ContentType;
-			        var response = await HttpClient.PostAsync(new Uri(Url), content);
+			        var response = await HttpClient.PostAsync(new Uri(url), content);
 
-			        System.Console.WriteLine($"PostAsync {Url} result {response.StatusCode}");
+			        System.Console.WriteLine($"PostAsync {url} result {response.StatusCode}");
 			        if (response.IsSuccessStatusCode)
 			        {
 				        return response;
 			        }
 			        else
 			        {
-				        System.Console.WriteLine($"PostAsync {Url} Response Error {response.StatusCode} {response.ReasonPhrase}");
+				        System.Console.WriteLine($"PostAsync {url} Response Error {response.StatusCode} {response.ReasonPhrase}");
 				        response.Dispose();
 				        return null;
 			        }
 		        }
 		        catch (System.Exception e)
 		        {
-			        System.Console.WriteLine("PostAsync " + Url + " Exception " + e.ToString());
+			        System.Console.WriteLine("PostAsync " + url + " Exception " + e.ToString());
 			        await Task.Delay(100);
 		        }
 
@@ -198,14 +198,14 @@ namespace Pelvoza
 
         public static async Task<bool> DeviceNotSupportGeoLocation(string exceptionType, string exceptionMessage)
         {
-			var params1 = new DeviceNotSupportLocationError
+			var locationError = new DeviceNotSupportLocationError
 			{
 				DeviceId = AppSettings.DeviceId,
 				ExceptionMessage = exceptionMessage,
 				ExceptionType = exceptionType
 			};
 
-            var response = await PostAsync(AppSettings.UrlDeviceNotSupportGeoLocation, WebServices.ConvertToPostData(params1));
+            var response = await PostAsync(AppSettings.UrlDeviceNotSupportGeoLocation, WebServices.ConvertToPostData(locationError));
 
             if (response != null)
             {
@@ -217,7 +217,7 @@ namespace Pelvoza
 
         public static async Task<bool> DeviceLog(string exceptionType, string message, string tag)
         {
-			var params1 = new DeviceLogMessage
+			var logMessage = new DeviceLogMessage
 			{
 				DeviceId = AppSettings.DeviceId,
 				Message = message,
@@ -225,7 +225,7 @@ namespace Pelvoza
 				Tag = tag
 			};
 
-            var response = await PostAsync(AppSettings.UrlDeviceLog, WebServices.ConvertToPostData(params1));
+            var response = await PostAsync(AppSettings.UrlDeviceLog, WebServices.ConvertToPostData(logMessage));
             
 			if (response != null)
             {

@@ -93,19 +93,19 @@ namespace Pelvoza.Droid
         {
             try
             {
-                Xamarin.Forms.Application.Current.Properties.TryGetValue(PelvoZa.AppSettings.FcmTokenKey, out object sIS);
+                Xamarin.Forms.Application.Current.Properties.TryGetValue(PelvoZa.AppSettings.FcmTokenKey, out object fcmToken);
                 // A token is fetched only when none is stored and the app has run more than once.
                 // OnCompleteGetToken receives the result.
-                if (sIS == null)
+                if (fcmToken == null)
                 {
                     if (PelvoZa.AppSettings.AppRunningCounter > 1)
                     {
                         if (FirebaseMessaging.Instance != null)
                         {
-                            var obj = FirebaseMessaging.Instance.GetToken();
-                            if (obj != null)
+                            var tokenTask = FirebaseMessaging.Instance.GetToken();
+                            if (tokenTask != null)
                             {
-                                obj.AddOnCompleteListener(new OnCompleteGetToken());
+                                tokenTask.AddOnCompleteListener(new OnCompleteGetToken());
                             }
                         }
                     }
@@ -256,10 +256,10 @@ namespace Pelvoza.Droid
                 channelUrgentlyAlarm.EnableVibration(true);
                 channelUrgentlyAlarm.SetVibrationPattern(new long[] { 100, 200, 300, 400, 500, 400, 300, 200, 400 });
                 channelUrgentlyAlarm.SetBypassDnd(true);
-                Android.Net.Uri soundUri1 = Android.Net.Uri.Parse(string.Format("{0}://{1}/{2}", "android.resource", Android.App.Application.Context.PackageName, Resource.Raw.UrgentlyAlarmSiren));
+                Android.Net.Uri urgentlySoundUri = Android.Net.Uri.Parse(string.Format("{0}://{1}/{2}", "android.resource", Android.App.Application.Context.PackageName, Resource.Raw.UrgentlyAlarmSiren));
                 // The same audio attributes are reused, so both alarm channels differ only in
                 // their sound file.
-                channelUrgentlyAlarm.SetSound(soundUri1, audioAttributes);
+                channelUrgentlyAlarm.SetSound(urgentlySoundUri, audioAttributes);
                 manager.CreateNotificationChannel(channelUrgentlyAlarm);
             }
             catch (Exception e)

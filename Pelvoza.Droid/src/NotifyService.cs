@@ -86,11 +86,11 @@ namespace Pelvoza.Droid
                                       .SetSilent(false)
                                       .SetContentIntent(pendingIntent);
 
-            var notificationLanched = notificationBuilder.Build();
+            var notification = notificationBuilder.Build();
             var notificationManager = NotificationManagerCompat.From(this);
-            notificationLanched.Visibility = NotificationVisibility.Public;
+            notification.Visibility = NotificationVisibility.Public;
 
-            notificationManager.Notify(MainActivity.NOTIFICATION_ID, notificationLanched);
+            notificationManager.Notify(MainActivity.NOTIFICATION_ID, notification);
 
             Log.Debug(TAG, "notificationManager.Notify succeed");
 
