@@ -43,8 +43,8 @@ namespace Pelvoza
             Console.WriteLine("Application OnResume");
 
             // Handle when your app resumes
-            if(MainPage is MainPage) {
-                ((MainPage)MainPage).ReloadMainPage();                
+            if(MainPage is MainPage mainPage) {
+                mainPage.ReloadMainPage();                
             }
         }
     }

@@ -61,8 +61,7 @@ namespace Pelvoza
 
         public void LoadHTML(string html)
         {
-            var htmlSource = new HtmlWebViewSource { Html = html };
-            Source = htmlSource;
+            Source = new HtmlWebViewSource { Html = html };
         }
 
         const string InternetError =

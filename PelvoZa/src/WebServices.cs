@@ -135,13 +135,13 @@ namespace Pelvoza
 
             if (response != null)
             {
-	            string responseBody = await response?.Content?.ReadAsStringAsync();
+	            string responseBody = await response.Content.ReadAsStringAsync();
 
                 Console.WriteLine("GetDeviceLogParameters: "+responseBody);
 
                 if (responseBody != null)
                 {
-                    AppSettings.DeviceLogParameters  = (DeviceLogParameters)JsonConvert.DeserializeObject(responseBody, typeof (DeviceLogParameters));
+                    AppSettings.DeviceLogParameters  = JsonConvert.DeserializeObject<DeviceLogParameters>(responseBody);
                 }
                 
                 return AppSettings.DeviceLogParameters;
@@ -156,13 +156,13 @@ namespace Pelvoza
             
             if (response != null)
             {
-                string responseBody = await response?.Content?.ReadAsStringAsync();
+                string responseBody = await response.Content.ReadAsStringAsync();
 
                 Console.WriteLine("GetDeviceCommand: " + responseBody);
 
                 if (responseBody != null)
                 {
-                    return (DeviceCommand)JsonConvert.DeserializeObject(responseBody, typeof(DeviceCommand));
+                    return JsonConvert.DeserializeObject<DeviceCommand>(responseBody);
                 }
             }
 

@@ -82,8 +82,7 @@ namespace Pelvoza.Droid
             LoadApplication(new App());
             // Notification channels and the push token are set up only when Play services are
             // present. Otherwise the user sees the bot hint instead.
-            bool servicesAvailable = IsPlayServicesAvailable();
-            if (servicesAvailable)
+            if (IsPlayServicesAvailable())
             {
                 CreateNotificationChannels();
                 RestoreFcmTokenOnStart();
@@ -295,8 +294,7 @@ namespace Pelvoza.Droid
                 {
                     if (PhotoUri == null || (data != null && data.DataString != null && data.DataString != ""))
                     {
-                        Android.Net.Uri[] result = Android.Webkit.WebChromeClient.FileChooserParams.ParseResult((int)resultCode, data);
-                        InputFileCallback.OnReceiveValue(result);
+                        InputFileCallback.OnReceiveValue(Android.Webkit.WebChromeClient.FileChooserParams.ParseResult((int)resultCode, data));
                     }
                     else
                     {
